@@ -8,6 +8,7 @@
  */
 using System.Reflection;
 using HarmonyLib;
+using RimWorld;
 using Verse;
 
 namespace TurretFriendlyFire
