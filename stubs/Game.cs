@@ -1,7 +1,6 @@
 // Stand-in for the game itself, not shipped: it loads a mod folder as the game does (its Keyed
 // strings, its Assemblies/*.dll, its Mod subclasses, then its [StaticConstructorOnStartup] classes)
 // and takes the player's actions as typed commands, one a line, from standard input.
-// Usage: Assembly-CSharp.exe [MOD_FOLDER] [CONFIG_FOLDER] < commands.txt
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,10 +19,8 @@ namespace Verse
         public static readonly Dictionary<int, Thing> Things = new Dictionary<int, Thing>();
         static readonly Dictionary<string, Faction> factions = new Dictionary<string, Faction>
         {
-            ["player"] = Faction.OfPlayer, ["ally"] = new Faction { name = "ally" },
-            ["enemy"] = new Faction { name = "enemy", hostile = true }, ["none"] = null,
+            ["player"] = Faction.OfPlayer, ["ally"] = new Faction(), ["enemy"] = new Faction { hostile = true }, ["none"] = null,
         };
-        // The command that made each thing; a save keeps it, and a load makes the thing again.
         static readonly Dictionary<Thing, string> specs = new Dictionary<Thing, string>();
         static int nextId = 1;
         static Mod page;
@@ -36,10 +33,9 @@ namespace Verse
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
             {
-                var w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                if (w.Length == 0 || w[0].StartsWith("#")) continue;
+                if (line.Trim() == "" || line.StartsWith("#")) continue;
                 Console.WriteLine("> " + line.Trim());
-                try { Run(w); }
+                try { Run(line); }
                 catch (Exception e) { Console.WriteLine($"Bad command ({e.GetType().Name}: {e.Message})"); }
             }
         }
@@ -60,7 +56,6 @@ namespace Verse
                 RuntimeHelpers.RunClassConstructor(t.TypeHandle);
         }
 
-        // An assembly that the process resolves by name (the tests' copy) is taken, not loaded twice.
         static Assembly LoadAssembly(string file)
         {
             try { return Assembly.Load(AssemblyName.GetAssemblyName(file)); }
@@ -71,8 +66,6 @@ namespace Verse
         static float F(string s) => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
         static Building_Turret Turret(string id) => (Building_Turret)Things[I(id)];
 
-        // Makes a thing from its command ("turret X Z RANGE EXPLOSIONRADIUS DAMAGE SPEED [comp]" or
-        // "pawn X Z FACTION [dead]") and spawns it on the newest map.
         public static Thing Spawn(string spec, int id = 0)
         {
             var w = spec.Split(' ');
@@ -105,8 +98,7 @@ namespace Verse
         static void Draw(string check = null, float? slide = null, string press = null)
         {
             var mod = Page;
-            var rect = new Rect(0, 0, 900, 700);
-            // The player's input is taken on one pass; the page is then drawn again as it now stands.
+            var rect = new Rect { width = 900, height = 700 };
             (Listing_Standard.check, Listing_Standard.slide, Listing_Standard.press, Listing_Standard.quiet) = (check, slide, press, true);
             if (check != null || slide != null || press != null) mod.DoSettingsWindowContents(rect);
             (Listing_Standard.check, Listing_Standard.slide, Listing_Standard.press, Listing_Standard.quiet) = (null, null, null, false);
@@ -114,8 +106,9 @@ namespace Verse
             mod.DoSettingsWindowContents(rect);
         }
 
-        public static void Run(string[] w)
+        public static void Run(string line)
         {
+            var w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             string rest = string.Join(" ", w.Skip(1));
             switch (w[0])
             {
@@ -156,41 +149,31 @@ namespace Verse
                     page = null;
                     Console.WriteLine("settings written");
                     break;
-                case "save": Save(rest); Console.WriteLine("saved " + rest); break;
-                case "load":
-                    Load(rest);
-                    Find.Maps.ForEach(Say);
-                    break;
+                case "save": Save(rest); break;
+                case "load": Load(rest); Find.Maps.ForEach(Say); break;
                 default: throw new ArgumentException("unknown command " + w[0]);
             }
         }
 
-        // A save holds each map's size, its things and its components through their ExposeData.
         public static void Save(string file)
         {
             var doc = new XmlDocument();
             var root = doc.AppendChild(doc.CreateElement("savegame"));
+            XmlElement Add(XmlNode parent, string name, string attribute, string value)
+            {
+                var e = (XmlElement)parent.AppendChild(doc.CreateElement(name));
+                e.SetAttribute(attribute, value);
+                return e;
+            }
             foreach (var map in Find.Maps)
             {
-                var m = (XmlElement)root.AppendChild(doc.CreateElement("map"));
-                m.SetAttribute("size", $"{map.Size.x} {map.Size.z}");
-                foreach (var t in map.things)
-                {
-                    var e = (XmlElement)m.AppendChild(doc.CreateElement("thing"));
-                    e.SetAttribute("id", t.thingIDNumber.ToString());
-                    e.InnerText = specs[t];
-                }
-                foreach (var c in map.components)
-                {
-                    var e = (XmlElement)m.AppendChild(doc.CreateElement("component"));
-                    e.SetAttribute("Class", c.GetType().FullName);
-                    Scribe.Look(e, true, c.ExposeData);
-                }
+                var m = Add(root, "map", "size", $"{map.Size.x} {map.Size.z}");
+                foreach (var t in map.things) Add(m, "thing", "id", t.thingIDNumber.ToString()).InnerText = specs[t];
+                foreach (var c in map.components) Scribe.Look(Add(m, "component", "Class", c.GetType().FullName), true, c.ExposeData);
             }
             doc.Save(file);
         }
 
-        // A load replaces the maps; their things keep their ids, and each map is finalized last.
         public static void Load(string file)
         {
             var doc = new XmlDocument();

@@ -9,9 +9,7 @@ namespace RimWorld
 {
     public class Faction
     {
-        public static readonly Faction OfPlayer = new Faction { name = "player" };
-        public string name;
-        // Hostile to the player; two factions are hostile when either is hostile to the player's side.
+        public static readonly Faction OfPlayer = new Faction();
         public bool hostile;
         public bool HostileTo(Faction other) => other != null && other != this && (hostile || other.hostile);
     }
@@ -25,7 +23,6 @@ namespace RimWorld
 
     public class Building_TurretGun : Building_Turret
     {
-        // A target is valid when it stands on the map, is not a dead pawn and is within the verb's reach.
         public override bool IsValidTarget(Thing t) => t.Spawned && !(t is Pawn p && p.Dead) && AttackVerb.CanHitTargetFrom(Position, t);
     }
 

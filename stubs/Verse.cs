@@ -11,9 +11,8 @@ using UnityEngine;
 
 namespace UnityEngine
 {
-    public struct Rect { public float x, y, width, height; public Rect(float x, float y, float w, float h) { this.x = x; this.y = y; width = w; height = h; } }
+    public struct Rect { public float x, y, width, height; }
     public struct Color { public float r, g, b, a; public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; } }
-    // A blank placeholder: the stand-in has no art.
     public class Texture2D { public string name; }
 }
 
@@ -83,7 +82,6 @@ namespace Verse
         public ListerBuildings listerBuildings;
         public Map(int width, int height) { Size = new IntVec3(width, 1, height); mapPawns = new MapPawns(this); listerBuildings = new ListerBuildings(this); }
         public T GetComponent<T>() where T : MapComponent => components.OfType<T>().FirstOrDefault();
-        // The stand-in's maps are ready once built, so there is nothing left to finalize.
         public virtual void FinalizeInit() { }
         public void Spawn(Thing thing, IntVec3 cell) { thing.Position = cell; thing.Map = this; things.Add(thing); }
     }
@@ -153,18 +151,8 @@ namespace Verse
 
     public static class GenDraw
     {
-        // The stand-in draws nothing: it prints the ring and the number of cells it covers.
-        public static void DrawRadiusRing(IntVec3 center, float radius, Color color, Func<IntVec3, bool> validator)
-        {
-            int r = (int)radius, cells = 0;
-            for (int x = -r; x <= r; x++)
-                for (int z = -r; z <= r; z++)
-                {
-                    var c = new IntVec3(center.x + x, 0, center.z + z);
-                    if (c.DistanceTo(center) <= radius && validator(c)) cells++;
-                }
-            Console.WriteLine($"Ring at {center} radius {radius:F1} ({cells} cells), color {color.r:F2} {color.g:F2} {color.b:F2} {color.a:F2}");
-        }
+        public static void DrawRadiusRing(IntVec3 center, float radius, Color color, Func<IntVec3, bool> validator) =>
+            Console.WriteLine($"Ring at {center} radius {radius:F1}, color {color.r:F2} {color.g:F2} {color.b:F2} {color.a:F2}");
     }
 
     public static class Translator
@@ -184,9 +172,8 @@ namespace Verse
     public abstract class Mod
     {
         public static string ConfigFolder = ".";
-        public ModContentPack Content;
         ModSettings settings;
-        protected Mod(ModContentPack content) => Content = content;
+        protected Mod(ModContentPack content) { }
         string SettingsFile => Path.Combine(ConfigFolder, "Mod_" + GetType().Name + ".xml");
 
         public T GetSettings<T>() where T : ModSettings, new()
@@ -217,7 +204,6 @@ namespace Verse
 
     public enum LookMode { Value }
 
-    // Saves to and loads from the XML node in hand; ExposeData runs the same calls both ways.
     public static class Scribe
     {
         public static XmlElement node;
@@ -246,7 +232,6 @@ namespace Verse
 
     public static class Scribe_Collections
     {
-        // Each entry is an <li> holding its key and value; a missing node leaves the dictionary as it is.
         public static void Look<K, V>(ref Dictionary<K, V> dict, string label, LookMode keyMode, LookMode valueMode)
         {
             var n = Scribe.Child(label);

@@ -19,7 +19,7 @@ namespace Tests
         {
             Root = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(Root, "Assemblies"))) Root = Path.GetDirectoryName(Root.TrimEnd('/'));
-            Mod.ConfigFolder = Path.Combine(Path.GetTempPath(), "tff-tests-" + Guid.NewGuid());
+            Mod.ConfigFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tff-tests-" + Guid.NewGuid())).FullName;
             StartupLog = Output(() => Host.LoadMod(Root));
         }
 
@@ -33,7 +33,6 @@ namespace Tests
             return text.ToString();
         }
 
-        // A fresh game: one finalized map, and the settings at their defaults.
         public static Map NewGame()
         {
             _ = StartupLog;
