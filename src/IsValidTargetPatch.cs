@@ -16,7 +16,7 @@ namespace TurretFriendlyFire
             if (!__result || t == null || __instance == null) return;
 
             var settings = Mod_TurretFriendlyFire.Settings;
-            if (settings == null || !settings.globalToggle) return;
+            if (settings == null) return;
 
             var mapComp = __instance.Map?.GetComponent<MapComp_TurretFriendlyFire>();
             if (mapComp == null) return;

@@ -22,7 +22,7 @@ namespace TurretFriendlyFire
             if (turret == null) return;
 
             var settings = Mod_TurretFriendlyFire.Settings;
-            if (settings == null || !settings.globalToggle || !settings.showSafeRadiusPreview)
+            if (settings == null || !settings.showSafeRadiusPreview)
                 return;
 
             var mapComp = turret.Map?.GetComponent<MapComp_TurretFriendlyFire>();

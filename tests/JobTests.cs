@@ -21,6 +21,10 @@ namespace Tests
             Assert.True(mortar.IsValidTarget(enemy));
             Pawn(17, 17, "player");
             Assert.False(mortar.IsValidTarget(enemy));
+            Mod_TurretFriendlyFire.Settings.globalToggle = false;
+            Assert.True(mortar.IsValidTarget(enemy));
+            Comp(mortar).SetOverride(mortar, true);
+            Assert.False(mortar.IsValidTarget(enemy));
         }
 
         [Fact]
@@ -149,6 +153,10 @@ namespace Tests
             Assert.Equal("", Draw(29, 29));
             Assert.Equal("", Draw(30, 15));
             Assert.Equal("", Output(Rifle(8, 8).DrawExtraSelectionOverlays));
+            Mod_TurretFriendlyFire.Settings.globalToggle = false;
+            Assert.Equal("", Draw(15, 15));
+            Comp(mortar).SetOverride(mortar, true);
+            Assert.StartsWith("Ring at (15, 15)", Draw(15, 15));
             Mod_TurretFriendlyFire.Settings.showSafeRadiusPreview = false;
             Assert.Equal("", Draw(15, 15));
         }
@@ -197,10 +205,6 @@ namespace Tests
             Pawn(16, 16, "player");
             Assert.False(mortar.IsValidTarget(Pawn(29, 29, "enemy")));
             Assert.True(Rifle(6, 6).IsValidTarget(enemy));
-            Mod_TurretFriendlyFire.Settings.globalToggle = false;
-            Comp(mortar).SetOverride(mortar, true);
-            Assert.True(mortar.IsValidTarget(enemy));
-            Mod_TurretFriendlyFire.Settings.globalToggle = true;
             map.components.Clear();
             Assert.True(mortar.IsValidTarget(enemy));
         }
