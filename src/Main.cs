@@ -164,7 +164,7 @@ namespace TurretFriendlyFire
             }
 
             Messages.Message("TurretFriendlyFire.AppliedMessage".Translate(count),
-                RimWorld.MessageTypeDefOf.NeutralEvent, false);
+                MessageTypeDefOf.NeutralEvent, false);
         }
     }
 }

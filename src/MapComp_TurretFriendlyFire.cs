@@ -21,8 +21,7 @@ namespace TurretFriendlyFire
 
         public bool? GetOverride(Building_Turret turret)
         {
-            int id = turret.thingIDNumber;
-            if (turretOverrides.TryGetValue(id, out bool value))
+            if (turretOverrides.TryGetValue(turret.thingIDNumber, out bool value))
                 return value;
             return null;
         }

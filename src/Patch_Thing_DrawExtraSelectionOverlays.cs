@@ -30,15 +30,14 @@ namespace TurretFriendlyFire
                 return;
 
             var mouseCell = UI.MouseCell();
-            if (!mouseCell.IsValid || !GenGrid.InBounds(mouseCell, turret.Map))
+            if (!mouseCell.IsValid || !mouseCell.InBounds(turret.Map))
                 return;
 
-            var pawn = GridsUtility.GetFirstPawn(mouseCell, turret.Map);
+            var pawn = mouseCell.GetFirstPawn(turret.Map);
             if (pawn == null || pawn.Faction == null || !pawn.Faction.HostileTo(Faction.OfPlayer) || pawn.Dead)
                 return;
 
-            Verb verb = turret.CurrentEffectiveVerb;
-            if (!verb.CanHitTargetFrom(turret.Position, pawn))
+            if (!turret.CurrentEffectiveVerb.CanHitTargetFrom(turret.Position, pawn))
                 return;
 
             // The ring is centred on the pawn's position, the same centre the targeting postfix

@@ -29,7 +29,7 @@ namespace TurretFriendlyFire
             if (turret == null) return false;
             Verb verb = turret.AttackVerb;
             if (verb == null) return false;
-            ThingDef projDef = Verse.VerbUtility.GetProjectile(verb);
+            ThingDef projDef = verb.GetProjectile();
             return projDef != null && IsExplosiveProjectile(projDef);
         }
 
